@@ -27,7 +27,6 @@ namespace Ward
 
         protected override IEnumerable<Toil> MakeNewToils()
         {
-            this.FailOnDespawnedNullOrForbidden(DrugInd);
             this.FailOnDespawnedNullOrForbidden(PatientInd);
             this.FailOn(() => !Patient.IsPrisonerOfColony);
             // Abandons the job if the patient breaks or someone else sedates them first, so two
