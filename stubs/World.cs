@@ -180,9 +180,10 @@ namespace Verse
             }
             else if (Scribe.mode == LoadSaveMode.LoadingVars)
             {
-                var saved = Scribe.node.GetValueOrDefault(label) as List<(object, object)>;
-                dict = saved == null ? null : new Dictionary<K, V>();
-                foreach (var (key, value) in saved ?? new List<(object, object)>())
+                dict = null;
+                if (Scribe.node.GetValueOrDefault(label) is not List<(object, object)> saved) return;
+                dict = new Dictionary<K, V>();
+                foreach (var (key, value) in saved)
                 {
                     // A reference that no longer resolves can't be a dictionary key; it is dropped.
                     if (Load(key, keyMode) is K k) dict[k] = (V)Load(value, valueMode);
