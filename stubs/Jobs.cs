@@ -93,11 +93,13 @@ namespace Verse.AI
 
         public Pawn GetActor() => actor;
         public void AddFailCondition(Func<bool> failed) => failConditions.Add(failed);
-        internal Thing Target(TargetIndex ind) => actor.CurJob.GetTarget(ind).Thing;
     }
 
     public static class ToilFailConditions
     {
+        /// The thing in that target of the job its actor is running.
+        internal static Thing Target(this IJobEndable f, TargetIndex ind) => f.GetActor().CurJob.GetTarget(ind).Thing;
+
         public static T FailOn<T>(this T f, Func<bool> condition) where T : IJobEndable
         {
             f.AddFailCondition(condition);
@@ -106,11 +108,7 @@ namespace Verse.AI
 
         public static T FailOnDespawnedNullOrForbidden<T>(this T f, TargetIndex ind) where T : IJobEndable
         {
-            return f.FailOn(() =>
-            {
-                Thing t = f.GetActor().CurJob.GetTarget(ind).Thing;
-                return t == null || !t.Spawned || t.IsForbidden(f.GetActor());
-            });
+            return f.FailOn(() => f.Target(ind) is not { Spawned: true } t || t.IsForbidden(f.GetActor()));
         }
 
         /// Touching is standing within one cell of the target.
