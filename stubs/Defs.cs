@@ -84,7 +84,8 @@ namespace Verse
             string name = XDocument.Load(Path.Combine(root, "About", "About.xml")).Root.Element("name").Value;
             if (loaded.Contains(root)) return name;
             loaded.Add(root);
-            types.AddRange(modAssembly.GetTypes());
+            Type[] modTypes = modAssembly.GetTypes();
+            types.AddRange(modTypes);
             // Every def is made first, so a reference to a def defined later in the files resolves.
             var elements = Directory.GetFiles(Path.Combine(root, "Defs"), "*.xml")
                 .SelectMany(f => XDocument.Load(f).Root.Elements()).ToList();
@@ -93,14 +94,14 @@ namespace Verse
             defs.AddRange(made);
             for (int i = 0; i < made.Count; i++) Fill(made[i], elements[i]);
             DefOfHelper.binding = true;
-            foreach (Type t in modAssembly.GetTypes().Where(t => t.IsDefined(typeof(DefOfAttribute))))
+            foreach (Type t in modTypes.Where(t => t.IsDefined(typeof(DefOfAttribute))))
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.Static))
                 {
                     f.SetValue(null, DefNamed(f.FieldType, f.Name));
                 }
             }
-            foreach (Type t in modAssembly.GetTypes().Where(t => t.IsDefined(typeof(StaticConstructorOnStartupAttribute))))
+            foreach (Type t in modTypes.Where(t => t.IsDefined(typeof(StaticConstructorOnStartupAttribute))))
             {
                 RuntimeHelpers.RunClassConstructor(t.TypeHandle);
             }
