@@ -24,6 +24,9 @@ namespace Ward
         /// prisoners are pruned daily.
         /// </summary>
         private Dictionary<Pawn, int> lastTreatedTick = new Dictionary<Pawn, int>();
+        // Working lists the load resolves the pawn keys into.
+        private List<Pawn> tmpPawns;
+        private List<int> tmpTicks;
 
         public MapComponent_WardNeglect(Map map) : base(map) { }
 
@@ -133,7 +136,7 @@ namespace Ward
         {
             base.ExposeData();
             // Pawns saved by reference; a pawn missing on load resolves to a null key.
-            Scribe_Collections.Look(ref lastTreatedTick, "lastTreatedTick", LookMode.Reference, LookMode.Value);
+            Scribe_Collections.Look(ref lastTreatedTick, "lastTreatedTick", LookMode.Reference, LookMode.Value, ref tmpPawns, ref tmpTicks);
             if (Scribe.mode == LoadSaveMode.PostLoadInit)
             {
                 // An old save without this field leaves the dictionary null, so it is recreated

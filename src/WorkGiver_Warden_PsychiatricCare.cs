@@ -21,9 +21,8 @@ namespace Ward
             if (!p.Awake() || p.InMentalState || p.Downed) return null;
             if (!pawn.CanReserve(p, 1, -1, null, forced)) return null;
 
-            Building station = FindTreatmentStationFor(p);
+            Building station = FindTreatmentStationFor(p, pawn, forced);
             if (station == null) return null;
-            if (!pawn.CanReserve(station, 1, -1, null, forced)) return null;
 
             // Target order must match JobDriver_PsychiatricCare: patient A, station B.
             Job job = JobMaker.MakeJob(WardDefOf.Ward_ProvidePsychiatricCare, p, station);
@@ -31,17 +30,18 @@ namespace Ward
             return job;
         }
 
-        // The station has to belong to the patient's own room (contained or adjacent); an outdoor
-        // patient gets none.
-        private static Building FindTreatmentStationFor(Pawn patient)
+        // The station has to belong to the patient's own room (contained or adjacent) and be one the
+        // warden may use and reserve; an outdoor patient gets none.
+        private static Building FindTreatmentStationFor(Pawn patient, Pawn warden, bool forced)
         {
             Room room = patient.GetRoom();
             if (room == null || room.PsychologicallyOutdoors) return null;
             // Returns the first usable station found, with no preference among several.
             foreach (Thing t in room.ContainedAndAdjacentThings)
             {
-                // Forbidden is judged against the patient, not the warden doing the session.
-                if (t.def == WardDefOf.Ward_TreatmentStation && t is Building b && !t.IsForbidden(patient))
+                // Forbidden is judged against the warden doing the session, as a prisoner heeds no forbidding.
+                if (t.def == WardDefOf.Ward_TreatmentStation && t is Building b && !t.IsForbidden(warden)
+                    && warden.CanReserve(b, 1, -1, null, forced))
                 {
                     return b;
                 }

@@ -172,7 +172,23 @@ namespace Verse
 
     public static class Scribe_Collections
     {
+        /// Without working lists a dictionary keyed by reference can't be resolved on load: an error
+        /// is logged and nothing is loaded.
         public static void Look<K, V>(ref Dictionary<K, V> dict, string label, LookMode keyMode, LookMode valueMode)
+        {
+            if (Scribe.mode == LoadSaveMode.LoadingVars && keyMode == LookMode.Reference)
+            {
+                Log.Error($"Can't load {label}: a dictionary keyed by reference needs working lists.");
+                dict = null;
+                return;
+            }
+            List<K> keys = null;
+            List<V> values = null;
+            Look(ref dict, label, keyMode, valueMode, ref keys, ref values);
+        }
+
+        /// On load the keys and values are resolved into the working lists, then paired up again.
+        public static void Look<K, V>(ref Dictionary<K, V> dict, string label, LookMode keyMode, LookMode valueMode, ref List<K> keysWorkingList, ref List<V> valuesWorkingList)
         {
             if (Scribe.mode == LoadSaveMode.Saving)
             {
@@ -182,11 +198,13 @@ namespace Verse
             {
                 dict = null;
                 if (Scribe.node.GetValueOrDefault(label) is not List<(object, object)> saved) return;
+                keysWorkingList = saved.Select(s => Load(s.Item1, keyMode) is K k ? k : default).ToList();
+                valuesWorkingList = saved.Select(s => (V)Load(s.Item2, valueMode)).ToList();
                 dict = new Dictionary<K, V>();
-                foreach (var (key, value) in saved)
+                for (int i = 0; i < saved.Count; i++)
                 {
                     // A reference that no longer resolves can't be a dictionary key; it is dropped.
-                    if (Load(key, keyMode) is K k) dict[k] = (V)Load(value, valueMode);
+                    if (keysWorkingList[i] != null) dict[keysWorkingList[i]] = valuesWorkingList[i];
                 }
             }
         }
@@ -203,6 +221,11 @@ namespace Verse
         {
             foreach (var kv in dict.Where(kv => match(kv)).ToList()) dict.Remove(kv.Key);
         }
+    }
+
+    public static class Log
+    {
+        public static void Error(string text) => Console.Error.WriteLine(text);
     }
 
     public static class GenText
