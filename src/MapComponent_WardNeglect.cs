@@ -39,7 +39,7 @@ namespace Ward
 
         public float? DaysSinceTreated(Pawn patient)
         {
-            return patient != null && lastTreatedTick.TryGetValue(patient, out int last) ? (Find.TickManager.TicksGame - last) / (float)GenDate.TicksPerDay : (float?)null;
+            return patient != null && lastTreatedTick.TryGetValue(patient, out int last) ? (Find.TickManager.TicksGame - last) / (float)GenDate.TicksPerDay : null;
         }
 
         public override void MapComponentTick()
