@@ -15,7 +15,7 @@ namespace Ward
         /// Ticks are counted with a modulo on game ticks, so checks land on day boundaries, not a
         /// day after the map loads.
         /// </summary>
-        private const int CheckIntervalTicks = 60000;   // one in-game day
+        private const int CheckIntervalTicks = GenDate.TicksPerDay;
         private const int NeglectAfterTicks = 120000;   // ~2 days without care -> starts to fray
         private const int EscalateAfterTicks = 240000;  // ~4 days without care -> conditions deepen, risk rises
 
