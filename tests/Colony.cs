@@ -4,7 +4,6 @@ using Contraband;
 using RimWorld;
 using Verse;
 using Verse.AI;
-using Ward;
 using Xunit;
 
 // The game's state is static, so tests run one at a time.
