@@ -171,21 +171,6 @@ namespace Verse
 
     public static class Scribe_Collections
     {
-        /// Without working lists a dictionary keyed by reference can't be resolved on load: an error
-        /// is logged and nothing is loaded.
-        public static void Look<K, V>(ref Dictionary<K, V> dict, string label, LookMode keyMode, LookMode valueMode)
-        {
-            if (Scribe.mode == LoadSaveMode.LoadingVars && keyMode == LookMode.Reference)
-            {
-                Log.Error($"Can't load {label}: a dictionary keyed by reference needs working lists.");
-                dict = null;
-                return;
-            }
-            List<K> keys = null;
-            List<V> values = null;
-            Look(ref dict, label, keyMode, valueMode, ref keys, ref values);
-        }
-
         /// On load the keys and values are resolved into the working lists, then paired up again.
         public static void Look<K, V>(ref Dictionary<K, V> dict, string label, LookMode keyMode, LookMode valueMode, ref List<K> keysWorkingList, ref List<V> valuesWorkingList)
         {
@@ -220,11 +205,6 @@ namespace Verse
         {
             foreach (var kv in dict.Where(kv => match(kv)).ToList()) dict.Remove(kv.Key);
         }
-    }
-
-    public static class Log
-    {
-        public static void Error(string text) => Console.Error.WriteLine(text);
     }
 
     public static class GenText
